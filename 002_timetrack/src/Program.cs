@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.ServiceProcess;
 using System.Threading;
-using time.track.framework;
-using time.track.framework.dataAccess;
-using time.track.framework.services;
-using time.track.framework.utils;
 using Console = System.Console;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace time.track
 {

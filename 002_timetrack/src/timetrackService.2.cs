@@ -3,7 +3,6 @@ using System;
 using System.Data;
 using time.track.logic;
 using time.track.utils;
-using DeviceConnections;
 #endregion
 
 namespace time.track

@@ -1,11 +1,8 @@
-using Com.Suprema.BioStar.Dto;
-using DeviceConnections;
 using log4net;
 using log4net.Config;
 using Microsoft.ApplicationBlocks.Data;
 using Newtonsoft.Json;
 using RestSharp;
-using SupremaServer;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -21,11 +18,9 @@ using System.Reflection;
 using System.Security.Principal;
 using System.ServiceProcess;
 using System.Threading;
-using time.track.framework;
 using time.track.logic;
 using time.track.utils;
-using time.track.utils.Shared;
-using static time.track.framework.Enums;
+using static time.track.utils.Shared;
 
 namespace time.track
 {
@@ -198,10 +193,10 @@ namespace time.track
 
             try
             {
-                if (System.IO.File.Exists(pathToExe + "\\AppSettings.txt"))
+                if (System.IO.File.Exists(Path.Combine(pathToExe, "AppSettings.txt")))
                 {
 
-                    var st = System.IO.File.ReadAllText(pathToExe + "\\AppSettings.txt");
+                    var st = System.IO.File.ReadAllText(Path.Combine(pathToExe, "AppSettings.txt"));
 
                     // The decoded text is split on '|' and read by position, so new settings must
                     // be appended at the end to keep existing indexes valid. Positions 4, 9 and 11
@@ -406,9 +401,9 @@ namespace time.track
             {
                 string pathToExe = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
                 string SqlConnectionString = string.Empty;
-                if (System.IO.File.Exists(pathToExe + "\\AppSettings.txt"))
+                if (System.IO.File.Exists(Path.Combine(pathToExe, "AppSettings.txt")))
                 {
-                    var st = System.IO.File.ReadAllText(pathToExe + "\\AppSettings.txt");
+                    var st = System.IO.File.ReadAllText(Path.Combine(pathToExe, "AppSettings.txt"));
                     string[] vars = Globals.Decode(st, pathToExe).Split('|');
                     // Only the connection string and the cloud flag are needed here. The rest of
                     // the settings are parsed by the constructor for each client.
