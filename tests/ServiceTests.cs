@@ -22,8 +22,8 @@ namespace time.track.tests
             service.Check();
 
             Assert.Equal(new[] { "due Ana Silva" }, db.Subjects());
-            Assert.Equal($"{Yesterday:d} 2 {3.5} 1  ", db.Scalar("select body from AlertsEmail"));
-            Assert.Equal("ana@example.com", db.Scalar("select emails from AlertsEmail"));
+            Assert.Equal($"{Yesterday:d}||2|{3.5}|1||", db.Scalar("select body from AlertsEmail"));
+            Assert.Equal("e1@example.com", db.Scalar("select emails from AlertsEmail"));
             Assert.Equal(NextRun(), db.LastProcess("due"));
             Assert.Equal("2099-01-01 04:00:00", db.LastProcess("ahead"));
         }

@@ -101,11 +101,13 @@ namespace time.track.tests
         /// <summary>
         /// An employee with a company e-mail and mobile, and an alert of the given type for them.
         /// </summary>
-        public void Alert(string idAlert, string idAlertType, string properties, string extraColumns = "", string extraValues = "")
+        public void Alert(string idAlert, string idAlertType, string properties, string extraColumns = "", string extraValues = "", string idEmployees = "e1")
         {
-            Exec("insert or ignore into Employees (idEmployees, name, companyEmail, companyMobilePhone) values ('e1', 'Ana Silva', 'ana@example.com', '912345678');" +
-                 "insert into EmployeesAlerts (idEmployeesAlerts, idEmployees, idAlertType, properties, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate" + extraColumns + ") " +
-                 $"values ('{idAlert}', 'e1', '{idAlertType}', '{properties}', 1, '{idAlert} [EmployeeName]', '[Date] [AlertLimit] [HoursTotal] [DaysTotal] [DocumentType] [DeviceName]'" + extraValues + ")");
+            Exec($"insert or ignore into Employees (idEmployees, name, companyEmail) values ('{idEmployees}', 'Ana Silva', '{idEmployees}@example.com');" +
+                 "insert into EmployeesAlerts (idEmployeesAlerts, idEmployees, idAlertType, properties, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate, " +
+                 "superiorSubjectTemplate, superiorBodyTemplate" + extraColumns + ") " +
+                 $"values ('{idAlert}', '{idEmployees}', '{idAlertType}', '{properties}', 1, '{idAlert} [EmployeeName]', " +
+                 $"'[Date]|[MovimentFailure]|[AlertLimit]|[HoursTotal]|[DaysTotal]|[DocumentType]|[DeviceName]', 'superior {idAlert}', 'to superior'" + extraValues + ")");
         }
 
         public string[] Subjects()

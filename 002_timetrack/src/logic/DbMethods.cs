@@ -329,7 +329,7 @@ namespace time.track.logic
         public DataTable GetTimeZonesOfEmployeeForDate(string idEmployees, DateTime date)
         {
             return GetPeriodRows("GetTimeZonesOfEmployeeForDate", "select tz.*, d.device from EmployeesTimeZones tz inner join Devices d on d.idDevices = tz.idDevices " +
-                                 "where tz.idEmployees = @idEmployees and tz.startDate <= @start and tz.endDate >= @end", idEmployees, date.Date, date.Date);
+                                 "where tz.idEmployees = @idEmployees and tz.startDate <= @start and tz.endDate >= @end order by d.device", idEmployees, date.Date, date.Date);
         }
 
         public void AddMoviment(string idEmployees, DateTime date, string idMovimentsType)
