@@ -61,7 +61,7 @@ namespace time.track.tests
 
         public static string D(DateTime date)
         {
-            return date.ToString("yyyy-MM-dd HH:mm:ss");
+            return date.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public void Exec(string sql)

@@ -23,6 +23,8 @@ namespace time.track.tests
                     $"insert into Visitors values ('v2', 'Eva Reis', 'eva@example.com', '{D(Now.Date.AddDays(-10))}', null, null, null);" +
                     $"insert into Visitors values ('v3', 'Sem Email', 'a@b', '{D(Now.Date.AddDays(-12))}', null, null, null);" +
                     $"insert into VisitorsMoviments values ('v2', '{D(Now.Date.AddDays(-3))}')");
+            VisitorAlert(db, "beforeItsHour", "v1", "d22cd6a4-51f5-4ad0-b1bf-921ac7d277c5", "");
+            db.Exec("update VisitorsAlerts set executionHour = '2001-01-01 23:59:59'");
             VisitorAlert(db, "lastPayment", "v1", "c9426b24-ab5c-4660-a798-914547a27bd3", "10");
             VisitorAlert(db, "lastPaymentInGrace", "v2", "c9426b24-ab5c-4660-a798-914547a27bd3", "10");
             VisitorAlert(db, "noAddress", "v3", "c9426b24-ab5c-4660-a798-914547a27bd3", "10");
@@ -40,7 +42,7 @@ namespace time.track.tests
                          db.Subjects().OrderBy(s => s, StringComparer.Ordinal));
             Assert.Equal($"{Now:d}|Rui Costa", db.Scalar("select body from AlertsEmail where subject = 'away Rui Costa'"));
             Assert.Equal("rui@example.com", db.Scalar("select distinct emails from AlertsEmail"));
-            Assert.Equal(new[] { D(Now.Date.AddHours(4)) }, db.Query("select distinct lastProcess from VisitorsAlerts").Rows.Cast<DataRow>().Select(r => r[0].ToString()));
+            Assert.Equal(new[] { D(Now.Date.AddHours(4)) }, db.Query("select distinct lastProcess from VisitorsAlerts where idVisitorsAlerts <> 'beforeItsHour'").Rows.Cast<DataRow>().Select(r => r[0].ToString()));
         }
 
         [Fact]

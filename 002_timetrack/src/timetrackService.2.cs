@@ -293,7 +293,7 @@ namespace time.track
                         // Only the three alert types sent through needToExecute can reach this
                         // branch; their next run is moved to 04:00 today, and with that time
                         // already past they are picked up again on the next pass.
-                        _logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idEmployeesAlerts"].ToString(), afterProcessAlert);
+                        _logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), afterProcessAlert);
                     }
                 }
             }
