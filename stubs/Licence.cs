@@ -6,7 +6,7 @@ namespace time.track.logic
 {
     public class Licence
     {
-        public bool EticadataProcess { get; private set; }
+        public bool EticadataProcess { get; }
 
         public string GetLicenceInfo(string application)
         {
