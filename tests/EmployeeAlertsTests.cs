@@ -197,7 +197,7 @@ namespace time.track.tests
                     $"insert into Absences values ('ab1', 'e1', 'r1', '{D(Yesterday.Date)}', '{D(Yesterday.Date.AddHours(23))}');" +
                     $"insert into Moviments values ('m1', 'e1', '{D(Yesterday.Date.AddDays(-2).AddHours(9))}', '47dbbf47-5a16-4c7b-85eb-f85f88e83cce', null, 'dA');" +
                     $"insert into EmployeesTimeZones values ('e1', 'dB', '{D(Now.Date)}', '{D(Now.Date.AddDays(5))}');" +
-                    $"insert into EmployeesTimeZones values ('e1', 'dA', '{D(Now.Date)}', '{D(Now.Date.AddDays(5))}')");
+                    $"insert into EmployeesTimeZones values ('e1', 'dA', '{D(Now.Date.AddDays(3).AddHours(8))}', '{D(Now.Date.AddDays(5))}')");
             db.Alert("contingent", "08d8268f-7d1f-4cc5-9380-0238302a9f29", "2");
             db.Alert("contingentNot", "08d8268f-7d1f-4cc5-9380-0238302a9f29", "4");
             db.Alert("contingentAbsent", "08d8268f-7d1f-4cc5-9380-0238302a9f30", "1");
@@ -269,6 +269,7 @@ namespace time.track.tests
             logic.DbMethods dbMethods = db.Service().Logic.DbMethods;
 
             dbMethods.AddAlertsEmail("a1", "x@example.com", "s", "one", "", false, false, false);
+            dbMethods.AddAlertsEmail("a1", "x@example.com", "s", "one", "", true, false, false);
             dbMethods.AddAlertsEmail("a1", "x@example.com", "s", "two", "", true, false, false);
             dbMethods.AddAlertsEmail("a1", "x@example.com", "s", "three", "", false, true, false);
             dbMethods.AddAlertsEmail("a2", "x@example.com", "s", "four", "", true, true, false);
@@ -277,7 +278,7 @@ namespace time.track.tests
             dbMethods.AddAlertsSMS("a1", "911111111", "two", true);
             dbMethods.AddAlertsSMS("a1", "911111111", "three", false);
 
-            Assert.Equal(new[] { "four", "one<br/><br/>five" }, db.Query("select body from AlertsEmail order by body").Rows.Cast<DataRow>().Select(r => r[0].ToString()));
+            Assert.Equal(new[] { "four", "one<br/><br/>five", "two" }, db.Query("select body from AlertsEmail order by body").Rows.Cast<DataRow>().Select(r => r[0].ToString()));
             Assert.Equal("2", db.Scalar("select count(*) from AlertsSMS"));
         }
 

@@ -58,14 +58,16 @@ namespace time.track.logic
         }
 
         /// <summary>
-        /// Queues an e-mail. checkOnlyEmail: not when one for the same alert and addresses exists;
-        /// checkEmailSendOnDate: not when one was queued for them today; mergeEmailsIntoOne: an
-        /// unsent e-mail to the same addresses gets this body appended instead.
+        /// Queues an e-mail. checkOnlyEmail: not when the same e-mail (alert, addresses, subject
+        /// and body) is already queued; checkEmailSendOnDate: not when one was queued for them
+        /// today; mergeEmailsIntoOne: an unsent e-mail to the same addresses gets this body
+        /// appended instead.
         /// </summary>
         public void AddAlertsEmail(string idAlert, string emails, string subject, string body, string attachPath, bool checkOnlyEmail, bool checkEmailSendOnDate, bool mergeEmailsIntoOne)
         {
             string sqlSameAlert = "select idAlertsEmail from AlertsEmail where idAlert = @idAlert and emails = @emails";
-            if (checkOnlyEmail && HasRows(sqlSameAlert, new SqlParameter("@idAlert", idAlert), new SqlParameter("@emails", emails)))
+            if (checkOnlyEmail && HasRows(sqlSameAlert + " and subject = @subject and body = @body", new SqlParameter("@idAlert", idAlert), new SqlParameter("@emails", emails),
+                                          new SqlParameter("@subject", subject), new SqlParameter("@body", body)))
             {
                 return;
             }
@@ -329,7 +331,7 @@ namespace time.track.logic
         public DataTable GetTimeZonesOfEmployeeForDate(string idEmployees, DateTime date)
         {
             return GetPeriodRows("GetTimeZonesOfEmployeeForDate", "select tz.*, d.device from EmployeesTimeZones tz inner join Devices d on d.idDevices = tz.idDevices " +
-                                 "where tz.idEmployees = @idEmployees and tz.startDate <= @start and tz.endDate >= @end order by d.device", idEmployees, date.Date, date.Date);
+                                 "where tz.idEmployees = @idEmployees and tz.startDate <= @end and tz.endDate >= @start order by d.device", idEmployees, date.Date, date.Date.AddDays(1).AddSeconds(-1));
         }
 
         public void AddMoviment(string idEmployees, DateTime date, string idMovimentsType)
