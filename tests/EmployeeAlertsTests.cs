@@ -66,7 +66,7 @@ namespace time.track.tests
             string expiry = D(Now.Date.AddDays(15));
             db.Alert("documents", "d22cd6a4-51f5-4ad0-b1bf-921ac7d277c5", "days=15:1,2,3,4,5,6,7");
             db.Alert("later", "d22cd6a4-51f5-4ad0-b1bf-921ac7d277c5", "days=15:1,2,3,4,5,6,7", ", executionHour", ", '2001-01-01 23:59:59'");
-            db.Alert("notFilled", "7406a2d9-1f29-4953-8228-e6620f73b735", "1,2,4");
+            db.Alert("notFilled", "7406a2d9-1f29-4953-8228-e6620f73b735", "2,4,10");
             db.Exec($"update Employees set identityTicketDate = '{expiry}', address = 'Rua A';" +
                     $"insert into Contracts values ('e1', '2020-01-01 00:00:00', '{expiry}');" +
                     $"insert into Skills values ('e1', '{expiry}'); insert into Skills values ('e1', '{expiry}');" +
@@ -82,7 +82,7 @@ namespace time.track.tests
             Assert.InRange(DateTime.Parse(db.LastProcess("later")), Now.AddSeconds(-1), DateTime.Now);
             Assert.Equal(NextRun(), db.LastProcess("documents"));
             DataTable dtNotFilled = db.Query("select body from AlertsEmail where subject like 'notFilled %' order by body");
-            Assert.Equal(new[] { "CC/BI", "NIF" }, dtNotFilled.Rows.Cast<DataRow>().Select(r => r[0].ToString().Split('|')[5]));
+            Assert.Equal(new[] { "CC/BI", "Email Pessoal" }, dtNotFilled.Rows.Cast<DataRow>().Select(r => r[0].ToString().Split('|')[5]));
         }
 
         private static void Schedule(Support db, string idEmployees, string startHour, string endHour, string weekColumns = "", string weekValues = "")

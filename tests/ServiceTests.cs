@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 using static time.track.tests.Support;
 
@@ -39,13 +40,18 @@ namespace time.track.tests
                     "insert into Accounts values ('inactive', 0, 'TIMETRACK_CLOUD', '2099-01-01 00:00:00', 1);" +
                     "insert into Accounts values ('otherType', 1, 'OTHER', '2099-01-01 00:00:00', 1);");
             db.Alert("due", "47234c52-0764-42ae-8202-55e6d168c81e", "");
+            File.Delete(Path.Combine(ExeFolder, "AppSettings.txt"));
+            timetrackService withoutSettings = new timetrackService("withoutSettings");
             WriteSettings("PT|false|Data Source=" + db.Database + "|true");
 
             Assert.True(timetrackService.CheckCloud(out List<string> clients));
             Assert.Equal(new[] { "withService|True", "withoutService|False" }, clients.OrderBy(c => c, System.StringComparer.Ordinal));
 
-            timetrackService service = new timetrackService("withService");
-            service.Check();
+            // A client whose Check throws leaves the clients after it checked in the same tick.
+            List<timetrackService> services = (List<timetrackService>)typeof(Program).GetField("listServices", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            services.AddRange(new[] { withoutSettings, new timetrackService("withService") });
+            Program.CheckStatus(null);
+            services.Clear();
             Assert.Equal(new[] { "due Ana Silva" }, db.Subjects());
         }
 

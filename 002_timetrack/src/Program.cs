@@ -40,8 +40,8 @@ namespace time.track
             {
                 _shutdownEvent.Set();
                 // Releases the WaitOne in Start so that the timer is disposed. autoEvent is null
-                // if Start has not yet run.
-                autoEvent.Set();
+                // if Start has not yet run, and then there is nothing to release.
+                autoEvent?.Set();
             }
         }
 
@@ -146,16 +146,22 @@ namespace time.track
         {
             try
             {
-                // The catch surrounds the whole loop: if one client's Check throws, the clients
-                // after it are skipped for this tick.
                 AutoResetEvent autoEvent = (AutoResetEvent)stateInfo;
 
                 foreach (timetrackService m in listServices)
                 {
-
-                    if (m.UseCloud)
-                        Log.Info("check status of client: " + m.ClientId);
-                    m.Check();
+                    // Each client has its own catch: if one client's Check throws, the clients
+                    // after it are still checked in this tick.
+                    try
+                    {
+                        if (m.UseCloud)
+                            Log.Info("check status of client: " + m.ClientId);
+                        m.Check();
+                    }
+                    catch (Exception Ex)
+                    {
+                        Log.Error("", Ex);
+                    }
                 }
             }
             catch (Exception Ex)

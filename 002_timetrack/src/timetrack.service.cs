@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using time.track.logic;
 using time.track.utils;
 
@@ -1088,95 +1089,95 @@ namespace time.track
                                     DataTable dtEmployee = _logic.DbMethods.getEmployee(idEmployees, true);
                                     if (dtEmployee != null && dtEmployee.Rows.Count > 0)
                                     {
-                                        // Matching is by substring, so a properties value such as
-                                        // "12" also satisfies the checks for "1" and "2". Each
-                                        // missing field sends its own e-mail, labelled with the
-                                        // text passed as the last argument.
-                                        if (properties.Contains("1"))
+                                        // properties lists the field numbers separated by ',',
+                                        // e.g. "1,10". Each missing field sends its own e-mail,
+                                        // labelled with the text passed as the last argument.
+                                        string[] fields = properties.Split(',');
+                                        if (fields.Contains("1"))
                                         {
                                             if (dtEmployee.Rows[0]["fiscalNumber"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "NIF");
                                             }
                                         }
-                                        if (properties.Contains("2"))
+                                        if (fields.Contains("2"))
                                         {
                                             if (dtEmployee.Rows[0]["identityTicket"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "CC/BI");
                                             }
                                         }
-                                        if (properties.Contains("3"))
+                                        if (fields.Contains("3"))
                                         {
                                             if (dtEmployee.Rows[0]["passportNumber"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "Passaporte");
                                             }
                                         }
-                                        if (properties.Contains("4"))
+                                        if (fields.Contains("4"))
                                         {
                                             if (dtEmployee.Rows[0]["address"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "Morada");
                                             }
                                         }
-                                        if (properties.Contains("5"))
+                                        if (fields.Contains("5"))
                                         {
                                             if (dtEmployee.Rows[0]["postalCode"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "Código-Postal");
                                             }
                                         }
-                                        if (properties.Contains("6"))
+                                        if (fields.Contains("6"))
                                         {
                                             if (dtEmployee.Rows[0]["personalMobilePhone"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "Telemóvel Pessoal");
                                             }
                                         }
-                                        if (properties.Contains("7"))
+                                        if (fields.Contains("7"))
                                         {
                                             if (dtEmployee.Rows[0]["companyMobilePhone"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "Telemóvel Empresa");
                                             }
                                         }
-                                        if (properties.Contains("8"))
+                                        if (fields.Contains("8"))
                                         {
                                             if (dtEmployee.Rows[0]["personalHousePhone"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "Telefone Pessoal");
                                             }
                                         }
-                                        if (properties.Contains("9"))
+                                        if (fields.Contains("9"))
                                         {
                                             if (dtEmployee.Rows[0]["companyPhone"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "Telefone Empresa");
                                             }
                                         }
-                                        if (properties.Contains("10"))
+                                        if (fields.Contains("10"))
                                         {
                                             if (dtEmployee.Rows[0]["personalEmail"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "Email Pessoal");
                                             }
                                         }
-                                        if (properties.Contains("11"))
+                                        if (fields.Contains("11"))
                                         {
                                             if (dtEmployee.Rows[0]["companyEmail"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "Email Empresa");
                                             }
                                         }
-                                        if (properties.Contains("12"))
+                                        if (fields.Contains("12"))
                                         {
                                             if (dtEmployee.Rows[0]["nib"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false, "NIB");
                                             }
                                         }
-                                        if (properties.Contains("13"))
+                                        if (fields.Contains("13"))
                                         {
                                             if (dtEmployee.Rows[0]["socialSecurity"].ToString() == "")
                                             {
@@ -1430,8 +1431,9 @@ namespace time.track
                                     needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false);
                                 }
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                Shared.Log.Error($"{(UseCloud ? ClientId : "")} Error processing alert Proof Of Life Approaching Date, employee id: {idEmployees}, message: {ex.Message}", ex);
                             }
 
                             _logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[idx]["idEmployeesAlerts"].ToString(), newLastProcess);
@@ -1480,8 +1482,9 @@ namespace time.track
                                     }
                                 }
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                Shared.Log.Error($"{(UseCloud ? ClientId : "")} Error processing alert Contingent day/hour in debit, employee id: {idEmployees}, message: {ex.Message}", ex);
                             }
 
                             _logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[idx]["idEmployeesAlerts"].ToString(), newLastProcess);
@@ -1508,8 +1511,9 @@ namespace time.track
                                 }
 
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                Shared.Log.Error($"{(UseCloud ? ClientId : "")} Error processing alert Contingent day/hour in debit when absent, employee id: {idEmployees}, message: {ex.Message}", ex);
                             }
 
                             _logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[idx]["idEmployeesAlerts"].ToString(), newLastProcess);

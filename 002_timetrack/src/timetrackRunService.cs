@@ -12,6 +12,7 @@ namespace time.track
     {
         protected ManualResetEvent m_shutdownEvent;
         AutoResetEvent autoEvent;
+        System.Threading.Timer stateTimer;
 
         static timetrackService _timetrackService = new timetrackService("");
 
@@ -32,9 +33,9 @@ namespace time.track
         {
             _timetrackService.SendToLog("ServiceMain(): OnStart ");
             TimerCallback cbDelegate = new TimerCallback(CheckStatus);
-            // The timer is held only in a local variable, so nothing keeps it reachable after
-            // OnStart returns. Its first tick is after 1 s, then every 60 s.
-            System.Threading.Timer stateTimer = new System.Threading.Timer(cbDelegate, autoEvent, 1000, 60000);
+            // The timer is held in a field, so it stays reachable after OnStart returns until
+            // OnStop disposes it. Its first tick is after 1 s, then every 60 s.
+            stateTimer = new System.Threading.Timer(cbDelegate, autoEvent, 1000, 60000);
             m_shutdownEvent = new ManualResetEvent(false);
             base.OnStart(args);
         }
@@ -43,6 +44,7 @@ namespace time.track
         {
             _timetrackService.SendToLog("ServiceMain(): OnStop ");
             m_shutdownEvent.Set();
+            stateTimer.Dispose();
             autoEvent.Set();
             base.OnStop();
         }

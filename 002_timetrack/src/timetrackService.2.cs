@@ -185,10 +185,9 @@ namespace time.track
                                 {
                                     DateTime annuity = Convert.ToDateTime(dt.Rows[0]["annuity"]);                                    
                                     // Moves the stored annuity day into the current year so only
-                                    // month and day count. A 29 February value throws in a
-                                    // non-leap year, and the empty catch drops it, so no notice
-                                    // goes out that year.
-                                    annuity = new DateTime(DateTime.Now.Year, annuity.Month, annuity.Day, 0, 0, 0);
+                                    // month and day count. A 29 February value falls on 28
+                                    // February in a non-leap year.
+                                    annuity = annuity.Date.AddYears(DateTime.Now.Year - annuity.Year);
                                     // Exact date match, so the notice goes out only on the
                                     // anniversary day itself. A day with no run is not caught up
                                     // later.
@@ -211,9 +210,8 @@ namespace time.track
                                 {
                                     DateTime annuity = Convert.ToDateTime(dt.Rows[0]["dateBirth"]);                                    
                                     // Same year shift as the annuity check. A birth date of 29
-                                    // February throws in non-leap years, and no notice is sent
-                                    // then.
-                                    annuity = new DateTime(DateTime.Now.Year, annuity.Month, annuity.Day, 0, 0, 0);
+                                    // February falls on 28 February in non-leap years.
+                                    annuity = annuity.Date.AddYears(DateTime.Now.Year - annuity.Year);
                                     if (annuity.Date == DateTime.Now.Date)
                                     {
                                         needToSendEmailsVisitors(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "");

@@ -42,7 +42,7 @@ namespace time.track
         private DataTable _dtEmployeesMissingSchedule = null;
         /// <summary>
         /// Static fields are shared by every instance in the process. In cloud mode one instance is
-        /// created per client, and each constructor resets the shared last-run times.
+        /// created per client, so the last-run times below are kept per instance.
         /// </summary>
         private static bool isImportingMoviments = false;
         private readonly SAP sap;
@@ -54,14 +54,14 @@ namespace time.track
         private DateTime lastTemperatureNotificationCheck;
         private DateTime lastImmediateWhenMovementsOutsideSchedule;
         private DateTime lastEntryExitDependencies;
-        private static DateTime lastImportMovements;
-        private static DateTime lastEticadataUpdate;
-        private static DateTime lastEticadataLogin;
-        private static DateTime lastEticadataImport;
-        private static DateTime lastEticadataImportEmployees;
-        private static DateTime lastUpdateTaskDisable;
-        private static DateTime lastSgmSend;
-        private static DateTime lastSgmImportEmployees;
+        private DateTime lastImportMovements;
+        private DateTime lastEticadataUpdate;
+        private DateTime lastEticadataLogin;
+        private DateTime lastEticadataImport;
+        private DateTime lastEticadataImportEmployees;
+        private DateTime lastUpdateTaskDisable;
+        private DateTime lastSgmSend;
+        private DateTime lastSgmImportEmployees;
         private DateTime lastApproveTaskManagementMovementsAfterXDays;
 
         /// <summary>
