@@ -1,6 +1,0 @@
-namespace time.track
-{
-    internal partial class timetrackService
-    {
-    }
-}
