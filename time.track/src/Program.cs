@@ -146,8 +146,6 @@ namespace time.track
         {
             try
             {
-                AutoResetEvent autoEvent = (AutoResetEvent)stateInfo;
-
                 foreach (timetrackService m in listServices)
                 {
                     // Each client has its own catch: if one client's Check throws, the clients

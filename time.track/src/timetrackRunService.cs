@@ -70,9 +70,7 @@ namespace time.track
         {
             try
             {
-                // The cast only checks that the state is an AutoResetEvent. Exceptions are logged
-                // so that one failed check does not end the timer.
-                AutoResetEvent autoEvent = (AutoResetEvent)stateInfo;
+                // Exceptions are logged so that one failed check does not end the timer.
                 _timetrackService.Check();
             }
             catch (Exception Ex)

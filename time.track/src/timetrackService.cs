@@ -179,7 +179,6 @@ namespace time.track
             // The entry assembly's folder is used rather than the current directory, which line
             // 184 only changes afterwards.
             string pathToExe = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
-            string parent = System.IO.Directory.GetParent(pathToExe).ToString();
             string Filename = "timetrackService.exe";
             // PathToExe always names timetrackService.exe in that folder, whatever the running
             // executable is called.
@@ -298,7 +297,7 @@ namespace time.track
                 }
                 else
                 {
-                    Log.Error((UseCloud == true ? ClientId : "") + " App Settings does not exist, run service configuration first!");
+                    Log.Error((UseCloud ? ClientId : "") + " App Settings does not exist, run service configuration first!");
                     // Returning here leaves _logic, sap, drarilin and primavera null, and readonly
                     // fields cannot be assigned later. Any caller must expect an instance that was
                     // not initialised when settings are missing.
@@ -309,7 +308,7 @@ namespace time.track
             {
                 // UseCloud may not have been read yet when parsing fails part way, so the client
                 // id prefix can be empty in this message.
-                Log.Error((UseCloud == true ? ClientId : "") + " Error processing App Settings, run service configuration first!" + e.Message, e);
+                Log.Error((UseCloud ? ClientId : "") + " Error processing App Settings, run service configuration first!" + e.Message, e);
                 return;
             }
 
@@ -507,8 +506,8 @@ namespace time.track
             if (_logic.Parameters.AllDevices == null) LoadDevices();
 
             var Id = "4a4ba34f-3395-4544-843c-db227dd9c1fb";
-            var roles = _logic.DbMethods.GetUserRoles(Id.ToString());
-            var functions = _logic.DbMethods.GetUserFunctions(Id.ToString());
+            var roles = _logic.DbMethods.GetUserRoles(Id);
+            var functions = _logic.DbMethods.GetUserFunctions(Id);
             // The service works under a fixed admin identity built from the roles and functions
             // read just above.
             _logic.Parameters.UserAutentication = new AutUser(Id, "admin", roles, functions, new DataTable(), false, true, true, "2f890c23-f934-4b95-ad6d-8a7cbda52b22", false, true, true, true, false, true, false, false);

@@ -92,8 +92,7 @@ namespace time.track
                                     startDate = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0);
                                     DateTime endDate = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day, 23, 59, 59);
 
-                                    DataTable dtWork;
-                                    dtWork = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployees, "", false, false, false, false, false, false);
+                                    DataTable dtWork = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployees, "", false, false, false, false, false, false);
 
                                     // properties must hold a plain integer here. Anything else
                                     // makes Convert.ToInt32 throw; the catch logs it and the next
@@ -148,8 +147,7 @@ namespace time.track
                                     startDate = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0);
                                     DateTime endDate = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day, 23, 59, 59);
 
-                                    DataTable dtWork;
-                                    dtWork = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployees, "", false, false, false, false, false, false);
+                                    DataTable dtWork = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployees, "", false, false, false, false, false, false);
 
                                     int numberOfLates = Convert.ToInt32(dtAlerts.Rows[idx]["properties"]);
 
@@ -395,8 +393,7 @@ namespace time.track
                                 DateTime startDate = new DateTime(yesterday.Year, yesterday.Month, 1, 0, 0, 0);
                                 DateTime endDate = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day, 23, 59, 59);
 
-                                DataTable dtWork;
-                                dtWork = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployees, "", false, false, false, false, false, false);
+                                DataTable dtWork = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployees, "", false, false, false, false, false, false);
 
                                 int LateMinutesAllowed = Convert.ToInt32(dtAlerts.Rows[idx]["properties"]);
 
@@ -729,8 +726,7 @@ namespace time.track
                                     DateTime startDate = new DateTime(yesterday.Year, yesterday.Month, 1, 0, 0, 0);
                                     DateTime endDate = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day, 23, 59, 59);
 
-                                    DataTable dtWork;
-                                    dtWork = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployees, "", false, false, false, false, false, false);
+                                    DataTable dtWork = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployees, "", false, false, false, false, false, false);
 
                                     int numberOfLateMinutes = Convert.ToInt32(dtAlerts.Rows[idx]["properties"]);
                                     int minutes = 0;

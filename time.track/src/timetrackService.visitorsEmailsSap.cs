@@ -34,7 +34,6 @@ namespace time.track
                     if (mustExecute)
                     {
                         string idVisitor = dtAlerts.Rows[i]["idVisitors"].ToString();
-                        DateTime dYesterday = DateTime.Now.AddDays(-1);
                         // For the types from here down to the last visitor branch, other processes
                         // are meant to do the work. The last-process time is only pushed a year
                         // ahead so the alert is not picked up again on every pass.
