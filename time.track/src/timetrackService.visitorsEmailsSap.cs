@@ -594,7 +594,7 @@ namespace time.track
 
         #region AlertsSAP
         /// <summary>
-        /// Runs the fixed-threshold checks for every employee returned for the listed id, always
+        /// Runs the fixed-threshold checks for every employee returned for the service user, always
         /// measured up to the end of yesterday. Each threshold that is crossed calls processEmail
         /// with a named alert key.
         /// </summary>
@@ -603,7 +603,7 @@ namespace time.track
             try
             {
                 DateTime yesterday = DateTime.Now.AddDays(-1);
-                DataTable dtEmployee = _logic.DbMethods.getAllEmployeesDetails("4a4ba34f-3395-4544-843c-db227dd9c1fb",false,false);
+                DataTable dtEmployee = _logic.DbMethods.getAllEmployeesDetails(_logic.Parameters.UserAutentication.IdUser, false, false);
                 // An exception for one employee ends the loop for all the employees after it,
                 // because the only catch is outside.
                 for (int j = 0; j < dtEmployee.Rows.Count; j++)
