@@ -125,10 +125,10 @@ namespace time.track
             Log.Info("Starting " + startMode);
 
             //Wait until the next full minute to start, so logs will be timely based
-            int toNextDay = (60 - DateTime.Now.Second);
-            Log.Debug("Sleep for(seconds), to start at 0s: " + toNextDay.ToString());
+            int toNextMinute = (60 - DateTime.Now.Second);
+            Log.Debug("Sleep for(seconds), to start at 0s: " + toNextMinute.ToString());
             // Sleeps 1–60 s, so the first tick, with due time 0, falls near second 0 of a minute.
-            System.Threading.Thread.Sleep(toNextDay * 1000);
+            System.Threading.Thread.Sleep(toNextMinute * 1000);
             Timer stateTimer = new Timer(CheckStatus, autoEvent, 0, 60000);
 
             // Wait for work method to signal.

@@ -54,9 +54,9 @@ namespace time.track
             _timetrackService.SendToLog("ServiceMain(): ");
 
             //Wait until the next full minute to start, so logs will be timely based
-            int toNextDay = (60 - DateTime.Now.Second);
-            _timetrackService.SendToLog("Sleep for(seconds): " + toNextDay.ToString());
-            System.Threading.Thread.Sleep(toNextDay * 1000);
+            int toNextMinute = (60 - DateTime.Now.Second);
+            _timetrackService.SendToLog("Sleep for(seconds): " + toNextMinute.ToString());
+            System.Threading.Thread.Sleep(toNextMinute * 1000);
 
             TimerCallback cbDelegate = new TimerCallback(CheckStatus);
             System.Threading.Timer stateTimer = new System.Threading.Timer(cbDelegate, autoEvent, 1000, 60000);

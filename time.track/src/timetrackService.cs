@@ -176,8 +176,8 @@ namespace time.track
             ClientId = clientId;
             Log.Info("timetrackService work: " + clientId);
 
-            // The entry assembly's folder is used rather than the current directory, which line
-            // 184 only changes afterwards.
+            // The entry assembly's folder is used rather than the current directory, which is only
+            // changed below.
             string pathToExe = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
             string Filename = "timetrackService.exe";
             // PathToExe always names timetrackService.exe in that folder, whatever the running

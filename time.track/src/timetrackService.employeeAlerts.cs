@@ -51,7 +51,7 @@ namespace time.track
                         }
                     }
 
-                    bool procceed = true;
+                    bool proceed = true;
 
                     // Only these five types are filtered by needToExecute. Every other type
                     // proceeds on every call and relies on its stored next run to avoid running
@@ -62,10 +62,10 @@ namespace time.track
                         idAlertType == "7406a2d9-1f29-4953-8228-e6620f73b735" ||  // DocumentsNotFilled
                         idAlertType == "08d8268f-7d1f-4cc5-9380-0238302a9f20")  // ReportsAvailaible (By device)
                     {
-                        procceed = needToExecute(dtAlerts.Rows[idx], now);
+                        proceed = needToExecute(dtAlerts.Rows[idx], now);
                     }
 
-                    if (procceed)
+                    if (proceed)
                     {
                         string idEmployees = dtAlerts.Rows[idx]["idEmployees"].ToString();
                         DateTime yesterday = DateTime.Now.AddDays(-1);
@@ -333,12 +333,12 @@ namespace time.track
                                         if (documentsTypes.Contains("5"))
                                         {
                                             //Operational Skills
-                                            DataTable dtOperacionalSkill = _logic.DbMethods.GetEmployeeOperationalSkills(idEmployees);
-                                            if (dtOperacionalSkill != null && dtOperacionalSkill.Rows.Count > 0)
+                                            DataTable dtOperationalSkill = _logic.DbMethods.GetEmployeeOperationalSkills(idEmployees);
+                                            if (dtOperationalSkill != null && dtOperationalSkill.Rows.Count > 0)
                                             {
-                                                for (int i = 0; i < dtOperacionalSkill.Rows.Count; i++)
+                                                for (int i = 0; i < dtOperationalSkill.Rows.Count; i++)
                                                 {
-                                                    if (Convert.ToDateTime(dtOperacionalSkill.Rows[i]["dateEnd"]).Date == EndDate.Date)
+                                                    if (Convert.ToDateTime(dtOperationalSkill.Rows[i]["dateEnd"]).Date == EndDate.Date)
                                                     {
                                                         needToSendEmails(dtAlerts.Rows[idx], DateTime.Now, "", "", "", "", "", false, false);
                                                     }
@@ -398,12 +398,12 @@ namespace time.track
                                 int LateMinutesAllowed = Convert.ToInt32(dtAlerts.Rows[idx]["properties"]);
 
                                 int minutes = 0;
-                                int numberMoviments = 0;
+                                int numberOfLateDays = 0;
                                 for (int i = 0; i < dtWork.Rows.Count; i++)
                                 {
                                     if (Convert.ToBoolean(dtWork.Rows[i]["late"]))
                                     {
-                                        numberMoviments++;
+                                        numberOfLateDays++;
 
                                         // Lateness is stored as a DateTime, and only its hour and
                                         // minute are counted. Seconds are dropped and the date
@@ -419,7 +419,7 @@ namespace time.track
                                 if (minutes > LateMinutesAllowed)
                                 {
                                     double hours = Math.Round(minutes / 60.0, 2);
-                                    needToSendEmails(dtAlerts.Rows[idx], yesterday, "", LateMinutesAllowed.ToString(), hours.ToString(), numberMoviments.ToString(), "", false, false);
+                                    needToSendEmails(dtAlerts.Rows[idx], yesterday, "", LateMinutesAllowed.ToString(), hours.ToString(), numberOfLateDays.ToString(), "", false, false);
                                 }
                             }
                             catch (Exception ex)
@@ -473,10 +473,10 @@ namespace time.track
                                 // Only absences with this reason are counted. The alert fires when
                                 // their number strictly exceeds the threshold, so a threshold of 3
                                 // needs 4 absence rows.
-                                DataTable dtAbsecences = _logic.DbMethods.GetEmployeeDatePeriodAbsencesByReason(idEmployees, startDate, endDate, "64696ecc-4ffd-4e76-b646-67b947444cbb");
-                                if (dtAbsecences != null && dtAbsecences.Rows.Count > numberOfFaults)
+                                DataTable dtAbsences = _logic.DbMethods.GetEmployeeDatePeriodAbsencesByReason(idEmployees, startDate, endDate, "64696ecc-4ffd-4e76-b646-67b947444cbb");
+                                if (dtAbsences != null && dtAbsences.Rows.Count > numberOfFaults)
                                 {
-                                    needToSendEmails(dtAlerts.Rows[idx], yesterday, "", numberOfFaults.ToString(), "", "" + dtAbsecences.Rows.Count, "", false, false);
+                                    needToSendEmails(dtAlerts.Rows[idx], yesterday, "", numberOfFaults.ToString(), "", "" + dtAbsences.Rows.Count, "", false, false);
                                 }
                             }
                             catch (Exception ex)
@@ -601,10 +601,10 @@ namespace time.track
                                 DateTime startDate = new DateTime(yesterday.Year, 1, 1, 0, 0, 0);
                                 DateTime endDate = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day, 23, 59, 59);
                                 int numberOfFaults = Convert.ToInt32(dtAlerts.Rows[idx]["properties"]);
-                                DataTable dtAbsecences = _logic.DbMethods.GetEmployeeDatePeriodAbsencesByReason(idEmployees, startDate, endDate, "64696ecc-4ffd-4e76-b646-67b947444cbb");
-                                if (dtAbsecences != null && dtAbsecences.Rows.Count > numberOfFaults)
+                                DataTable dtAbsences = _logic.DbMethods.GetEmployeeDatePeriodAbsencesByReason(idEmployees, startDate, endDate, "64696ecc-4ffd-4e76-b646-67b947444cbb");
+                                if (dtAbsences != null && dtAbsences.Rows.Count > numberOfFaults)
                                 {
-                                    needToSendEmails(dtAlerts.Rows[idx], yesterday, "", numberOfFaults.ToString(), "", "" + dtAbsecences.Rows.Count, "", false, false);
+                                    needToSendEmails(dtAlerts.Rows[idx], yesterday, "", numberOfFaults.ToString(), "", "" + dtAbsences.Rows.Count, "", false, false);
                                 }
                             }
                             catch (Exception ex)
@@ -728,14 +728,14 @@ namespace time.track
 
                                     DataTable dtWork = _logic.DbMethods.GetWorkResume(startDate, endDate, idEmployees, "", false, false, false, false, false, false);
 
-                                    int numberOfLateMinutes = Convert.ToInt32(dtAlerts.Rows[idx]["properties"]);
+                                    int lateDaysAllowed = Convert.ToInt32(dtAlerts.Rows[idx]["properties"]);
                                     int minutes = 0;
-                                    int numberMoviments = 0;
+                                    int numberOfLateDays = 0;
                                     for (int i = 0; i < dtWork.Rows.Count; i++)
                                     {
                                         if (Convert.ToBoolean(dtWork.Rows[i]["late"]))
                                         {
-                                            numberMoviments++;
+                                            numberOfLateDays++;
 
                                             DateTime timeLate = Convert.ToDateTime(dtWork.Rows[i]["lateTime"]);
                                             minutes += timeLate.Hour * 60;
@@ -744,14 +744,13 @@ namespace time.track
                                     }
 
                                     // The threshold from properties is compared with
-                                    // numberMoviments, the number of late days, not with the
-                                    // minute total. The minutes are only reported, converted to
-                                    // hours.
-                                    if (numberMoviments > numberOfLateMinutes)
+                                    // numberOfLateDays, not with the minute total. The minutes
+                                    // are only reported, converted to hours.
+                                    if (numberOfLateDays > lateDaysAllowed)
                                     {
                                         //calculate horas mini minutos
                                         double hours = Math.Round(minutes / 60.0, 2);
-                                        needToSendEmails(dtAlerts.Rows[idx], yesterday, "", numberOfLateMinutes.ToString(), hours.ToString(), numberMoviments.ToString(), "", false, false);
+                                        needToSendEmails(dtAlerts.Rows[idx], yesterday, "", lateDaysAllowed.ToString(), hours.ToString(), numberOfLateDays.ToString(), "", false, false);
                                     }
                                 }
                                 catch (Exception ex)
@@ -1228,10 +1227,10 @@ namespace time.track
                                 DateTime endDate = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day, 23, 59, 59);
                                 // This counts yesterday's absences for this reason. Any single row
                                 // sends, and the row count is passed on.
-                                DataTable dtAbsecences = _logic.DbMethods.GetEmployeeDatePeriodAbsencesByReason(idEmployees, startDate, endDate, "64696ecc-4ffd-4e76-b646-67b947444cbc");
-                                if (dtAbsecences != null && dtAbsecences.Rows.Count > 0)
+                                DataTable dtAbsences = _logic.DbMethods.GetEmployeeDatePeriodAbsencesByReason(idEmployees, startDate, endDate, "64696ecc-4ffd-4e76-b646-67b947444cbc");
+                                if (dtAbsences != null && dtAbsences.Rows.Count > 0)
                                 {
-                                    needToSendEmails(dtAlerts.Rows[idx], yesterday, "", "", "", "" + dtAbsecences.Rows.Count, "", false, false);
+                                    needToSendEmails(dtAlerts.Rows[idx], yesterday, "", "", "", "" + dtAbsences.Rows.Count, "", false, false);
                                 }
                             }
                             catch (Exception ex)
@@ -1331,9 +1330,9 @@ namespace time.track
                                 int numberOfdays = Convert.ToInt32(dtAlerts.Rows[idx]["properties"]);
                                 // The target date is today plus the configured days. Devices are
                                 // listed for that date, not for today.
-                                DateTime dateTime = DateTime.Now.AddDays(numberOfdays);
+                                DateTime targetDate = DateTime.Now.AddDays(numberOfdays);
                                 string devicesNames = "";
-                                DataTable dtDevicesOfEmployee = _logic.DbMethods.GetTimeZonesOfEmployeeForDate(idEmployees, dateTime);
+                                DataTable dtDevicesOfEmployee = _logic.DbMethods.GetTimeZonesOfEmployeeForDate(idEmployees, targetDate);
                                 if (dtDevicesOfEmployee != null && dtDevicesOfEmployee.Rows.Count > 0)
                                 {
                                     foreach (DataRow drDevice in dtDevicesOfEmployee.Rows)
@@ -1344,7 +1343,7 @@ namespace time.track
 
                                     // No e-mail is sent when the employee has no devices on the
                                     // target date.
-                                    needToSendEmails(dtAlerts.Rows[idx], dateTime, "", "", "", "", "", false, false, "", true, devicesNames);
+                                    needToSendEmails(dtAlerts.Rows[idx], targetDate, "", "", "", "", "", false, false, "", true, devicesNames);
                                 }
                             }
                             catch (Exception ex)

@@ -207,11 +207,11 @@ namespace time.track
                                 DataTable dt = _logic.DbMethods.getVisitor(idVisitor);
                                 if (dt != null && dt.Rows.Count > 0)
                                 {
-                                    DateTime annuity = Convert.ToDateTime(dt.Rows[0]["dateBirth"]);                                    
+                                    DateTime birthday = Convert.ToDateTime(dt.Rows[0]["dateBirth"]);                                    
                                     // Same year shift as the annuity check. A birth date of 29
                                     // February falls on 28 February in non-leap years.
-                                    annuity = annuity.Date.AddYears(DateTime.Now.Year - annuity.Year);
-                                    if (annuity.Date == DateTime.Now.Date)
+                                    birthday = birthday.Date.AddYears(DateTime.Now.Year - birthday.Year);
+                                    if (birthday.Date == DateTime.Now.Date)
                                     {
                                         needToSendEmailsVisitors(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "");
                                     }
@@ -487,8 +487,8 @@ namespace time.track
                         }
                         if (drAlert["sendToSpecificSMS"].ToString() != "")
                         {
-                            string[] listNumers = drAlert["sendToSpecificSMS"].ToString().Split(';');
-                            foreach (string phone in listNumers)
+                            string[] listNumbers = drAlert["sendToSpecificSMS"].ToString().Split(';');
+                            foreach (string phone in listNumbers)
                             {
                                 // Skips the empty entries left by doubled or trailing ';'.
                                 if (phone != "")
@@ -529,8 +529,8 @@ namespace time.track
                         }
                         if (drAlert["sendToSpecificSMS"].ToString() != "")
                         {
-                            string[] listNumers = drAlert["sendToSpecificSMS"].ToString().Split(';');
-                            foreach (string phone in listNumers)
+                            string[] listNumbers = drAlert["sendToSpecificSMS"].ToString().Split(';');
+                            foreach (string phone in listNumbers)
                             {
                                 if (phone != "")
                                 {
